@@ -1,5 +1,6 @@
 // Example: plays the host program and the board, and no more (see README).
 using System;
+using System.Collections.Generic;
 using CmnDSValueAccessCore;
 using CmnDSValueAccessDTAWrapper;
 
@@ -45,3 +46,28 @@ foreach (var m in ((BusMonitoringData)slots[0]).Messages)
 DSCDTAApplicationManaged app = new DSCDTAApplicationManaged();
 IVariableAddrInfo again = new VariableAddrInfo(eIVAIType_t.IVAI_FLOAT64, 0x1000);
 Console.WriteLine("application read: " + app.ReadByAddr(id, ref again) + ", speed = " + again.Value);
+
+// One variable capture of speed and gear over two steps
+IDTACaptureManaged capture = app.CreateCapture(id);
+IVariableAddrInfo[] captured = { speed, gear };
+Console.WriteLine("prepare: " + capture.Prepare(captured) + ", start: " + capture.Start());
+for (int step = 1; step <= 2; step++)
+{
+    speed.Value = 40.0 + step;
+    gear.Value = step;
+    app.WriteByAddr(id, speed);
+    app.WriteByAddr(id, gear);
+    DsCDTAApplication.Step(board, 0.01 * step);
+}
+Console.WriteLine("stop: " + capture.Stop());
+unsafe
+{
+    List<IDTACaptureResultManaged> results = capture.GetResult();
+    Double* times = (Double*)results[0].AppTimePtr;
+    for (int s = 0; s < results[0].NumSteps; s++)
+    {
+        UInt64 speedBits = ((UInt64*)results[0].ValuePtr)[s];
+        UInt64 gearBits = ((UInt64*)results[1].ValuePtr)[s];
+        Console.WriteLine($"  t = {times[s]}: speed = {BitConverter.UInt64BitsToDouble(speedBits)}, gear = {(Int16)gearBits}");
+    }
+}

@@ -67,6 +67,10 @@ namespace CmnDSValueAccessCore
         IApplicationId ApplicationId { get; }
         Boolean IsActive();
         Boolean IsPrepared();
+        Boolean Prepare(IVariableAddrInfo[] vAddrInfos);
+        Boolean Start();
+        Boolean Stop();
+        List<IDTACaptureResultManaged> GetResult();
     }
 
     public interface IDTACaptureResultManaged

@@ -168,4 +168,48 @@ public class WrapperTests
         Assert.Contains("CreateCapture::DTAAppl null pointer", Reported(() => capture = app.CreateCapture(id)));
         Assert.Null(capture);
     }
+
+    [Fact]
+    public unsafe void VariableCaptureGivesEachVariableItsSteps()
+    {
+        BoardId id = new BoardId("CAP");
+        DSCDTAApplicationManaged app = new DSCDTAApplicationManaged();
+        IDTACaptureManaged capture = app.CreateCapture(id);
+        IVariableAddrInfo[] vars = { new VariableAddrInfo(eIVAIType_t.IVAI_INT8, 0x50), new VariableAddrInfo(eIVAIType_t.IVAI_UINT32CON, 0x60) };
+        Boolean result = true;
+
+        Assert.Contains("Start::Capture not prepared.", Reported(() => result = capture.Start()));
+        Assert.False(result);
+        Assert.True(capture.Prepare(vars) && capture.IsPrepared());
+        Assert.True(capture.Start() && capture.IsActive());
+        for (int step = 1; step <= 3; step++)
+        {
+            vars[0].Value = -step;
+            vars[1].Value = 100000 * step;
+            app.WriteByAddr(id, vars[0]);
+            app.WriteByAddr(id, vars[1]);
+            DsCDTAApplication.Step("CAP", 0.25 * step);
+        }
+        Assert.True(capture.Stop() && capture.IsPrepared());
+        Assert.Contains("Stop::Capture not active.", Reported(() => result = capture.Stop()));
+        Assert.False(result);
+
+        var results = capture.GetResult();
+        Assert.Equal(2, results.Count);
+        for (int k = 0; k < 2; k++)
+        {
+            Assert.Same(vars[k], results[k].VariableAddrInfo);
+            Assert.Same(id, results[k].ApplicationId);
+            Assert.Equal(3u, results[k].NumSteps);
+        }
+        UInt64* int8Values = (UInt64*)results[0].ValuePtr;
+        UInt64* uint32Values = (UInt64*)results[1].ValuePtr;
+        Double* times = (Double*)results[1].AppTimePtr;
+        for (int s = 0; s < 3; s++)
+        {
+            Assert.Equal((SByte)(-(s + 1)), (SByte)int8Values[s]);
+            Assert.Equal(100000ul * (ulong)(s + 1), uint32Values[s]);
+            Assert.Equal(0.25 * (s + 1), times[s]);
+        }
+    }
 }
