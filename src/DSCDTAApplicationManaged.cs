@@ -84,43 +84,43 @@ namespace CmnDSValueAccessDTAWrapper
                 // every case below.
                 case eIVAIType_t.IVAI_FLOAT32:
                 case eIVAIType_t.IVAI_FLOAT32CON:
-                    return ReadFLOAT32ByAddr(id, ref vAddrInfo) != 0 ? true : false;
+                    return ReadFLOAT32ByAddr(id, ref vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_FLOAT64:
                 case eIVAIType_t.IVAI_FLOAT64CON:
-                    return ReadFLOAT64ByAddr(id, ref vAddrInfo) != 0 ? true : false;
+                    return ReadFLOAT64ByAddr(id, ref vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_INT32:
                 case eIVAIType_t.IVAI_INT32CON:
-                    return ReadINT32ByAddr(id, ref vAddrInfo) != 0 ? true : false;
+                    return ReadINT32ByAddr(id, ref vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_INT8:
                 case eIVAIType_t.IVAI_INT8CON:
-                    return ReadINT8ByAddr(id, ref vAddrInfo) != 0 ? true : false;
+                    return ReadINT8ByAddr(id, ref vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_INT16:
                 case eIVAIType_t.IVAI_INT16CON:
-                    return ReadINT16ByAddr(id, ref vAddrInfo) != 0 ? true : false;
+                    return ReadINT16ByAddr(id, ref vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_INT64:
                 case eIVAIType_t.IVAI_INT64CON:
-                    return ReadINT64ByAddr(id, ref vAddrInfo) != 0 ? true : false;
+                    return ReadINT64ByAddr(id, ref vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_UINT8:
                 case eIVAIType_t.IVAI_UINT8CON:
-                    return ReadUINT8ByAddr(id, ref vAddrInfo) != 0 ? true : false;
+                    return ReadUINT8ByAddr(id, ref vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_UINT16:
                 case eIVAIType_t.IVAI_UINT16CON:
-                    return ReadUINT16ByAddr(id, ref vAddrInfo) != 0 ? true : false;
+                    return ReadUINT16ByAddr(id, ref vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_UINT32:
                 case eIVAIType_t.IVAI_UINT32CON:
-                    return ReadUINT32ByAddr(id, ref vAddrInfo) != 0 ? true : false;
+                    return ReadUINT32ByAddr(id, ref vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_UINT64:
                 case eIVAIType_t.IVAI_UINT64CON:
-                    return ReadUINT64ByAddr(id, ref vAddrInfo) != 0 ? true : false;
+                    return ReadUINT64ByAddr(id, ref vAddrInfo) != 0;
 
                 // Unhandled types return false without logging.
                 default:
@@ -144,43 +144,43 @@ namespace CmnDSValueAccessDTAWrapper
             {
                 case eIVAIType_t.IVAI_FLOAT32:
                 case eIVAIType_t.IVAI_FLOAT32CON:
-                    return WriteFLOAT32ByAddr(id, vAddrInfo) != 0 ? true : false;
+                    return WriteFLOAT32ByAddr(id, vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_FLOAT64:
                 case eIVAIType_t.IVAI_FLOAT64CON:
-                    return WriteFLOAT64ByAddr(id, vAddrInfo) != 0 ? true : false;
+                    return WriteFLOAT64ByAddr(id, vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_INT32:
                 case eIVAIType_t.IVAI_INT32CON:
-                    return WriteINT32ByAddr(id, vAddrInfo) != 0 ? true : false;
+                    return WriteINT32ByAddr(id, vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_INT8:
                 case eIVAIType_t.IVAI_INT8CON:
-                    return WriteINT8ByAddr(id, vAddrInfo) != 0 ? true : false;
+                    return WriteINT8ByAddr(id, vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_INT16:
                 case eIVAIType_t.IVAI_INT16CON:
-                    return WriteINT16ByAddr(id, vAddrInfo) != 0 ? true : false;
+                    return WriteINT16ByAddr(id, vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_INT64:
                 case eIVAIType_t.IVAI_INT64CON:
-                    return WriteINT64ByAddr(id, vAddrInfo) != 0 ? true : false;
+                    return WriteINT64ByAddr(id, vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_UINT8:
                 case eIVAIType_t.IVAI_UINT8CON:
-                    return WriteUINT8ByAddr(id, vAddrInfo) != 0 ? true : false;
+                    return WriteUINT8ByAddr(id, vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_UINT16:
                 case eIVAIType_t.IVAI_UINT16CON:
-                    return WriteUINT16ByAddr(id, vAddrInfo) != 0 ? true : false;
+                    return WriteUINT16ByAddr(id, vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_UINT32:
                 case eIVAIType_t.IVAI_UINT32CON:
-                    return WriteUINT32ByAddr(id, vAddrInfo) != 0 ? true : false;
+                    return WriteUINT32ByAddr(id, vAddrInfo) != 0;
 
                 case eIVAIType_t.IVAI_UINT64:
                 case eIVAIType_t.IVAI_UINT64CON:
-                    return WriteUINT64ByAddr(id, vAddrInfo) != 0 ? true : false;
+                    return WriteUINT64ByAddr(id, vAddrInfo) != 0;
 
                 default:
                     return false;
