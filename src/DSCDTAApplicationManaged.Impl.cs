@@ -32,7 +32,7 @@ namespace CmnDSValueAccessDTAWrapper
         private unsafe int ReadTypedByAddr<T>(IApplicationId id, IVariableAddrInfo vAddrInfo) where T : unmanaged
         {
             // Sanity!
-            if ((null == m_pDTAAppl) || (0 == m_iState))
+            if ((null == m_pDTAAppl) || (s_icInitState == m_iState))
             {
                 diagnosticOutput("[RTS3] Error: ReadByAddr::DTAAppl null pointer");
                 return 0;
@@ -47,7 +47,7 @@ namespace CmnDSValueAccessDTAWrapper
         private unsafe int WriteTypedByAddr<T>(IApplicationId id, IVariableAddrInfo vAddrInfo) where T : unmanaged
         {
             // Sanity!
-            if ((null == m_pDTAAppl) || (0 == m_iState))
+            if ((null == m_pDTAAppl) || (s_icInitState == m_iState))
             {
                 diagnosticOutput("[RTS3] Error: WriteByAddr::DTAAppl null pointer");
                 return 0;

@@ -86,7 +86,7 @@ namespace CmnDSValueAccessDTAWrapper
         private unsafe int readTypedByAddr<T>(IVariableAddrInfo vAddrInfo) where T : unmanaged
         {
             // Sanity!
-            if (hasError((null == m_pDTAAppl) || (0 == m_iState), 0, "readByAddr::Null pointer/init state") != 0)
+            if (hasError((null == m_pDTAAppl) || (s_icInitState == m_iState), 0, "readByAddr::Null pointer/init state") != 0)
             {
                 return 0;
             }
@@ -99,7 +99,7 @@ namespace CmnDSValueAccessDTAWrapper
         private unsafe int writeTypedByAddr<T>(IVariableAddrInfo vAddrInfo) where T : unmanaged
         {
             // Sanity!
-            if (hasError((null == m_pDTAAppl) || (0 == m_iState), 0, "writeByAddr::Null pointer/init state") != 0)
+            if (hasError((null == m_pDTAAppl) || (s_icInitState == m_iState), 0, "writeByAddr::Null pointer/init state") != 0)
             {
                 return 0;
             }

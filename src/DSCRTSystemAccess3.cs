@@ -141,7 +141,7 @@ namespace CmnDSValueAccessDTAWrapper
             LazyInitCheck();
 
             // Sanity!
-            if ((null == m_pDTAAppl) || (0 == m_iState))
+            if ((null == m_pDTAAppl) || (s_icInitState == m_iState))
             {
                 String text = "prepareCANorLINBusCapture::Null pointer/init state";
                 String msg = "[RTS3] Error: " + text;
@@ -174,7 +174,7 @@ namespace CmnDSValueAccessDTAWrapper
                                                           IBusMonitoringData[] hMonitoringData)
         {
             // Sanity!
-            if ((null == m_pDTAAppl) || (0 == m_iState))
+            if ((null == m_pDTAAppl) || (s_icInitState == m_iState))
             {
                 String text = "startCapture::Null pointer";
                 String msg = "[RTS3] Error: " + text;
@@ -194,7 +194,7 @@ namespace CmnDSValueAccessDTAWrapper
         unsafe public virtual int stopCANorLINCapture(String sBoardName, Int32 lServiceId)
         {
             // Sanity!
-            if ((null == m_pDTAAppl) || (0 == m_iState))
+            if ((null == m_pDTAAppl) || (s_icInitState == m_iState))
             {
                 String text = "stopCANorLINCapture::Null pointer/init state";
                 String msg = "[RTS3] Error: " + text;
@@ -238,7 +238,7 @@ namespace CmnDSValueAccessDTAWrapper
                                                      IBusMonitoringData[] hMonitoringData)
         {
             // Sanity!
-            if ((null == m_pDTAAppl) || (0 == m_iState))
+            if ((null == m_pDTAAppl) || (s_icInitState == m_iState))
             {
                 String text = "getCapture:: Null pointer";
                 String msg = "[RTS3] Error: " + text;
