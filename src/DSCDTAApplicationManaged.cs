@@ -42,18 +42,16 @@ namespace CmnDSValueAccessDTAWrapper
             {
                 // A null application, such as one after Reset, yields a null capture and a logged
                 // error instead of an exception.
-                void* pApp = m_pDTAAppl;
-                if (null == pApp)
+                if (null == m_pDTAAppl)
                 {
                     String text = "CreateCapture::DTAAppl null pointer";
                     String msg = "[RTS3] Error: " + text;
                     DiagnosticOutput.DiagnosticMessage("[App3] " + msg);
                     return null;
                 }
-                DsCDTAApplication* DTAAppl = (DsCDTAApplication*)pApp;
                 // The new capture holds the raw application pointer, so it must not be used after
                 // this object's Reset or cleanup.
-                return new DSCDTACaptureManaged(id, DTAAppl);
+                return new DSCDTACaptureManaged(id, GetDTAApp());
             }
         }
 
